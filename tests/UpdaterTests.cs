@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Updater.Tests
 {
-    public class UpdaterTests
+    public class UpdaterTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "updater-test-" + Guid.NewGuid().ToString("N"));
         private readonly string home;
@@ -27,6 +27,11 @@ namespace Updater.Tests
             Process.Start("chmod", "+x " + Path.Combine(this.appFolder, "app.sh")).WaitForExit(10000);
             File.WriteAllText(Path.Combine(this.appFolder, "version.txt"), "1");
             File.WriteAllText(Path.Combine(this.appFolder, "data", "a.txt"), "old a");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(this.root, true);
         }
 
         [Fact]
