@@ -80,11 +80,11 @@ namespace Updater
                 + Directory.GetDirectories(this.toUpdateAppFolderPath, "*", System.IO.SearchOption.AllDirectories).Length;
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private async void Form1_Load(object sender, EventArgs e)
         {
             this.BringToFront();
             this.label1.Text = "Backuping";
-            this.CopyDirectory(this.toUpdateAppFolderPath, this.backupFolder, true,ref copiedFs, true);
+            await Task.Run(() => this.CopyDirectory(this.toUpdateAppFolderPath, this.backupFolder, true,ref copiedFs, true));
             this.label1.Text = "Backup Completed";
             this.label2.Text = "Downloading";
             this.StartDownloadWithProgress();
@@ -178,7 +178,7 @@ namespace Updater
 
         }
 
-        private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        private async void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             if (e.Cancelled)
             {
@@ -195,9 +195,16 @@ namespace Updater
                 else
                 {
                     this.label2.Text = "Download Completed";
-                    this.ExtractZipFile();
+                    try
+                    {
+                        this.ExtractZipFile();
 
-                    Task.Run(() => this.CompleteUpdateProcess());
+                        await Task.Run(() => this.CompleteUpdateProcess());
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show("Update Error :" + ex.Message);
+                    }
                 }
             }
         }
@@ -205,6 +212,10 @@ namespace Updater
         private void ExtractZipFile()
         {
             this.extractFolder = Path.Combine(this.tempFolder, "Extracted");
+            if (Directory.Exists(this.extractFolder))
+            {
+                Directory.Delete(this.extractFolder, true);
+            }
             if (!Directory.Exists(this.extractFolder))
             {
                 Directory.CreateDirectory(extractFolder);
@@ -220,14 +231,20 @@ namespace Updater
                 + Directory.GetDirectories(this.extractFolder, "*", System.IO.SearchOption.AllDirectories).Length;
 
             CopyDirectory(this.extractFolder, this.toUpdateAppFolderPath, true, ref this.copiedFs);
-            label3.Text = "Update Completed. Clearing temp files and folders.";
+            this.label3.Invoke(new MethodInvoker(delegate {
+                this.label3.Text = "Update Completed. Clearing temp files and folders.";
+            }));
             this.DeleteFilesAndDirectories(this.tempFolder);
             this.zipOldBackup(this.backupFolder);
             this.DeleteFilesAndDirectories(this.backupFolder);
-            this.label3.Text = "Completed";
+            this.label3.Invoke(new MethodInvoker(delegate {
+                this.label3.Text = "Completed";
+            }));
             Thread.Sleep(500);
             Process.Start(this.toUpdateAppExecutablePath);
-            Application.Exit();
+            this.Invoke(new MethodInvoker(delegate {
+                Application.Exit();
+            }));
         }
 
         private void DeleteFilesAndDirectories(string path)

@@ -44,6 +44,8 @@ namespace Updater.Tests
             File.WriteAllText(Path.Combine(source, "data", "b.txt"), "new b");
             string zip = Path.Combine(this.root, "update.zip");
             ZipFile.CreateFromDirectory(source, zip);
+            Directory.CreateDirectory(Path.Combine(this.programFolder, "temp", "Extracted"));
+            File.WriteAllText(Path.Combine(this.programFolder, "temp", "Extracted", "version.txt"), "left by an earlier run");
 
             using (HttpListener listener = this.Serve(200, File.ReadAllBytes(zip), out string url))
             using (Process updater = this.StartUpdater(url))
@@ -90,6 +92,42 @@ namespace Updater.Tests
             Assert.False(File.Exists(Path.Combine(this.appFolder, "data", "b.txt")));
             Assert.Equal("1", File.ReadAllText(Path.Combine(this.programFolder, "backup", "version.txt")));
             Assert.False(Directory.Exists(Path.Combine(this.programFolder, "temp", "Extracted")));
+        }
+
+        [Fact]
+        public void FailedCopyShowsErrorBox()
+        {
+            File.WriteAllText(Path.Combine(this.appFolder, "lib"), "old lib");
+            string source = Path.Combine(this.root, "zipsource");
+            Directory.CreateDirectory(Path.Combine(source, "lib"));
+            File.WriteAllText(Path.Combine(source, "lib", "x.txt"), "new x");
+            string zip = Path.Combine(this.root, "update.zip");
+            ZipFile.CreateFromDirectory(source, zip);
+
+            using (HttpListener listener = this.Serve(200, File.ReadAllBytes(zip), out string url))
+            using (Process updater = this.StartUpdater(url))
+            {
+                try
+                {
+                    Assert.True(WaitFor(() => !listener.IsListening), "the updater did not ask for the zip");
+                    Assert.True(WaitFor(ErrorBoxShown), "the updater showed no error box when the copy failed");
+                }
+                finally
+                {
+                    Process.GetProcessById(updater.Id).Kill();
+                }
+            }
+        }
+
+        private static bool ErrorBoxShown()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("xwininfo", "-root -tree");
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (Process xwininfo = Process.Start(info))
+            {
+                return xwininfo.StandardOutput.ReadToEnd().Contains("\"OK\"");
+            }
         }
 
         private HttpListener Serve(int status, byte[] body, out string url)
