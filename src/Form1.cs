@@ -26,7 +26,7 @@ namespace Updater
         private string toUpdateAppExecutablePath;
         private int totalFiles = 0;
         private int copiedFs = 0;
-        public Form1(string downloadUrl, string culture,string toUpdateAppFolderPath)
+        public Form1(string downloadUrl, string culture,string toUpdateAppExecutablePath)
         {
             InitializeComponent();
 
@@ -74,8 +74,8 @@ namespace Updater
             }
 
             this.downloadUrl = downloadUrl;
-            this.toUpdateAppExecutablePath = toUpdateAppFolderPath;
-            this.toUpdateAppFolderPath = Path.GetDirectoryName(toUpdateAppFolderPath);
+            this.toUpdateAppExecutablePath = toUpdateAppExecutablePath;
+            this.toUpdateAppFolderPath = Path.GetDirectoryName(toUpdateAppExecutablePath);
             this.totalFiles = Directory.GetFiles(this.toUpdateAppFolderPath, "*", System.IO.SearchOption.AllDirectories).Length
                 + Directory.GetDirectories(this.toUpdateAppFolderPath, "*", System.IO.SearchOption.AllDirectories).Length;
         }
